@@ -296,7 +296,7 @@ void KontrolujCzyDzialajaPiloty()
             {
                 if (uzytkownik.lastAlarmTime < DateTime.Now.AddMinutes(-120))
                 {
-                    Delegate_NewWezwanie(uzytkownik.NazwaDoWyswietlenia, uzytkownik.NrUzytkownika, "Brak sygnału!", 0);
+                    Delegate_NewWezwanie(uzytkownik.NazwaUzytkownika, uzytkownik.NrUzytkownika, "Brak sygnału!", 0);
                     uzytkownik.lastAlarmTime = DateTime.Now.AddMilliseconds(1);
                 }
             }
