@@ -191,7 +191,7 @@ namespace Przywolywacz
         }
         bool SprawdzDane(string nr, string nazwa, int min, int max)
         {
-            if (!int.TryParse(nr, out nrWczytywanego) || (nrWczytywanego < min) || (nrWczytywanego > max))
+            if (!int.TryParse(nr, out int numer) || (numer < min) || (numer > max))
             {
                 myMessageBox_Show("Numer musi być liczbą od " + min + " do " + max + ".", "Błędny numer");
                 return false;
@@ -201,6 +201,7 @@ namespace Przywolywacz
                 myMessageBox_Show("Podaj nazwę urządzenia.", "Brak nazwy");
                 return false;
             }
+            nrWczytywanego = numer;
             nazwaWczytywanego = nazwa;
             return true;
         }
@@ -328,12 +329,17 @@ namespace Przywolywacz
         {
             DragMove();
         }
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            // okno informacyjne jest zamykane, póki jeszcze należy do tego okna
+            ZakonczUczenie();
+            base.OnClosing(e);
+        }
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
             Timer_Wczytywanie.Stop();
             Timer_MyMessageBox.Stop();
-            ZakonczUczenie();
             IsClosed = true;
         }
         private void ExitButton_Click(object sender, RoutedEventArgs e)
