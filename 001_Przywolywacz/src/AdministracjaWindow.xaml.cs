@@ -171,7 +171,7 @@ namespace Przywolywacz
         {
             if (!SprawdzDane(NrPilotaTextBox.Text, NazwaPilotaTextBox.Text, 1, 1000))
                 return;
-            RozpocznijUczenie();
+            ZakonczUczenie(); // czyści poprzednie uczenie i jego wynik
             WuczaniePilotaAktywne = true;
             UczenieLabel.Content = "Trwa uczenie pilota nr " + nrWczytywanego;
         }
@@ -179,7 +179,7 @@ namespace Przywolywacz
         {
             if (!SprawdzDane(NrTFTTextBox.Text, NazwaTFTTextBox.Text, 1001, 1011))
                 return;
-            RozpocznijUczenie();
+            ZakonczUczenie(); // czyści poprzednie uczenie i jego wynik
             SygnalizacjaTFT = (SygnalizacjaTFTCheckBox.IsChecked == true) ? 1 : 0;
             AktualizacjaTFTAktywne = (sender == AktualizujTFTButton);
             WuczanieTFTAktywne = true;
@@ -204,13 +204,6 @@ namespace Przywolywacz
             nrWczytywanego = numer;
             nazwaWczytywanego = nazwa;
             return true;
-        }
-        void RozpocznijUczenie()
-        {
-            ZakonczUczenie();
-            BladWuczaniaPilota = false;
-            OdczytanoNowegoPilota = false;
-            OdczytaneNadaneId = null;
         }
         void ZakonczUczenie()
         {
