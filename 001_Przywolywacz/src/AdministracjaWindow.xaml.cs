@@ -234,7 +234,7 @@ namespace Przywolywacz
                 ID = id,
                 lastPacketTime = DateTime.Now
             });
-            uzytkownicyReaderWriter.Write(usersFile, lista.OrderBy(x => x.NrUzytkownika).ToList());
+            uzytkownicyReaderWriter.Write(usersFile, lista);
         }
         #endregion
 
