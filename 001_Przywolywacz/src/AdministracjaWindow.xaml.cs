@@ -222,19 +222,22 @@ namespace Przywolywacz
         }
         void ZapiszWczytanegoUzytkownika(byte[] id)
         {
-            uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
-            lista.RemoveAll(x => x.NrUzytkownika == nrWczytywanego);
-            int index = Uzytkownik.FindIdInList(id, lista);
-            if (index != -1)
-                lista.RemoveAt(index);
-            lista.Add(new Uzytkownik()
+            lock (uzytkownicyReaderWriter) // ta sama blokada co w wątku nasłuchu
             {
-                NrUzytkownika = nrWczytywanego,
-                NazwaUzytkownika = nazwaWczytywanego,
-                ID = id,
-                lastPacketTime = DateTime.Now
-            });
-            uzytkownicyReaderWriter.Write(usersFile, lista);
+                uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
+                lista.RemoveAll(x => x.NrUzytkownika == nrWczytywanego);
+                int index = Uzytkownik.FindIdInList(id, lista);
+                if (index != -1)
+                    lista.RemoveAt(index);
+                lista.Add(new Uzytkownik()
+                {
+                    NrUzytkownika = nrWczytywanego,
+                    NazwaUzytkownika = nazwaWczytywanego,
+                    ID = id,
+                    lastPacketTime = DateTime.Now
+                });
+                uzytkownicyReaderWriter.Write(usersFile, lista);
+            }
         }
         #endregion
 
@@ -253,9 +256,12 @@ namespace Przywolywacz
             Uzytkownik wybrany = grid.SelectedItem as Uzytkownik;
             if (wybrany == null)
                 return;
-            uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
-            lista.RemoveAll(x => x.NrUzytkownika == wybrany.NrUzytkownika);
-            uzytkownicyReaderWriter.Write(usersFile, lista);
+            lock (uzytkownicyReaderWriter) // ta sama blokada co w wątku nasłuchu
+            {
+                uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
+                lista.RemoveAll(x => x.NrUzytkownika == wybrany.NrUzytkownika);
+                uzytkownicyReaderWriter.Write(usersFile, lista);
+            }
             DataGrids_Refresh();
         }
         #endregion

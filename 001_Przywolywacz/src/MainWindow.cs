@@ -287,29 +287,34 @@ void KontrolujCzyDzialajaPiloty()
         }
     }
 
-    listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
-    foreach (Uzytkownik uzytkownik in listaUzytkownikow)
+    //odczyt, zmiana i zapis listy użytkowników pod jedną blokadą z wątkiem nasłuchu i oknem administracji
+    lock (listaUzytkownikowReaderWriter)
     {
-        if (uzytkownik.NrUzytkownika <= 1000)
+        listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
+        foreach (Uzytkownik uzytkownik in listaUzytkownikow)
         {
-            if (uzytkownik.lastPacketTime < DateTime.Now.AddMinutes(-25*60))
+            if (uzytkownik.NrUzytkownika <= 1000)
             {
-                if (uzytkownik.lastAlarmTime < DateTime.Now.AddMinutes(-120))
+                if (uzytkownik.lastPacketTime < DateTime.Now.AddMinutes(-25*60))
                 {
-                    Delegate_NewWezwanie(uzytkownik.NazwaUzytkownika, uzytkownik.NrUzytkownika, "Brak sygnału!", 0);
-                    uzytkownik.lastAlarmTime = DateTime.Now.AddMilliseconds(1);
+                    if (uzytkownik.lastAlarmTime < DateTime.Now.AddMinutes(-120))
+                    {
+                        Delegate_NewWezwanie(uzytkownik.NazwaUzytkownika, uzytkownik.NrUzytkownika, "Brak sygnału!", 0);
+                        uzytkownik.lastAlarmTime = DateTime.Now.AddMilliseconds(1);
+                    }
                 }
             }
         }
+        listaUzytkownikowReaderWriter.Write(usersFile, listaUzytkownikow);
     }
-    listaUzytkownikowReaderWriter.Write(usersFile, listaUzytkownikow);
 }
 #endregion
 #region Okno Ustawień
 void ReadSettingsFromFile()
 {
     KonfiguracjaAplikacji.ReadSettingsFromFile(appConfigFile, out KonfiguracjaAplikacji k, konfiguracjaReaderWriter);
-    listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
+    lock (listaUzytkownikowReaderWriter)
+        listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
 }
 #endregion
 void AktualizujOpisWezwania()
@@ -769,25 +774,28 @@ public void SluchajPuszki()
                         KonfiguracjaAplikacji.ReadSettingsFromFile(appConfigFile, out konfigApki, konfiguracjaReaderWriter);
 
                         byte[] lokalneId = new byte[4];
-                        listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
-                        int index = Uzytkownik.FindIdInList(new byte[] { pakiet2[6], pakiet2[7], pakiet2[8], pakiet2[9] }, listaUzytkownikow); //czy moduł już ma przydzielone ID
-                        if ((administracjaWindow.AktualizacjaTFTAktywne == true) && (index != -1))
+                        lock (listaUzytkownikowReaderWriter)
                         {
-                            lokalneId[0] = listaUzytkownikow[index].ID[0];
-                            lokalneId[1] = listaUzytkownikow[index].ID[1];
-                            lokalneId[2] = listaUzytkownikow[index].ID[2];
-                            lokalneId[3] = listaUzytkownikow[index].ID[3];
-                        }
-                        else
-                        {
-                            if (index != -1)
-                                listaUzytkownikow.RemoveAt(index);
-                            listaUzytkownikowReaderWriter.Write(usersFile, listaUzytkownikow);
-                            do
+                            listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
+                            int index = Uzytkownik.FindIdInList(new byte[] { pakiet2[6], pakiet2[7], pakiet2[8], pakiet2[9] }, listaUzytkownikow); //czy moduł już ma przydzielone ID
+                            if ((administracjaWindow.AktualizacjaTFTAktywne == true) && (index != -1))
                             {
-                                rng.NextBytes(lokalneId);
+                                lokalneId[0] = listaUzytkownikow[index].ID[0];
+                                lokalneId[1] = listaUzytkownikow[index].ID[1];
+                                lokalneId[2] = listaUzytkownikow[index].ID[2];
+                                lokalneId[3] = listaUzytkownikow[index].ID[3];
                             }
-                            while (Uzytkownik.FindIdInList(lokalneId, listaUzytkownikow) != -1);
+                            else
+                            {
+                                if (index != -1)
+                                    listaUzytkownikow.RemoveAt(index);
+                                listaUzytkownikowReaderWriter.Write(usersFile, listaUzytkownikow);
+                                do
+                                {
+                                    rng.NextBytes(lokalneId);
+                                }
+                                while (Uzytkownik.FindIdInList(lokalneId, listaUzytkownikow) != -1);
+                            }
                         }
 
                         lokalneId[3] = (byte)(lokalneId[3] & 0xFC);
@@ -923,6 +931,7 @@ public void SluchajPuszki()
                 }
 
                 if (device.Read(out pakiet))
+                    lock (listaUzytkownikowReaderWriter) //pakiet obsługiwany pod blokadą listy użytkowników
                 {
                     awawria = 10;
                     listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
@@ -1080,7 +1089,8 @@ private byte[] WygenerujDaneDlaTFT()
     byte[] wynik = new byte[337 * 48];
 
     #region wypełnij pilotami
-    listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
+    lock (listaUzytkownikowReaderWriter)
+        listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
     foreach (Uzytkownik uzytkownik in listaUzytkownikow)
     {
         byte[] temp2 = ConvertToKlawiatura(uzytkownik.NazwaUzytkownika, 12);
