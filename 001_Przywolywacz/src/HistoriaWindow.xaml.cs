@@ -43,6 +43,7 @@ namespace Przywolywacz
         public List<Wezwanie> listaWezwan;
         public List<Wezwanie> listaWszystkichWezwan;
         MyMessageBox messageBoxWindow;
+        System.Windows.Threading.DispatcherTimer Timer_MyMessageBox;
         JsonReaderWriter<List<Wezwanie>> wezwaniaReaderWriter;
 
         public HistoriaWindow(JsonReaderWriter<List<Wezwanie>> readerWriter)
@@ -54,6 +55,10 @@ namespace Przywolywacz
             this.listaWezwan = new List<Wezwanie>();
             this.listaWszystkichWezwan = new List<Wezwanie>();
             this.wezwaniaReaderWriter = readerWriter;
+            Timer_MyMessageBox = new System.Windows.Threading.DispatcherTimer();
+            Timer_MyMessageBox.Tick += new EventHandler(IRQ_Timer_MyMessageBox);
+            Timer_MyMessageBox.Interval = new TimeSpan(0, 0, 0, 0, 500);
+            Timer_MyMessageBox.Start();
             HistoriaWezwanComboBox_Initialize();
         }
 
@@ -153,8 +158,10 @@ namespace Przywolywacz
                 this.HistoriaWezwanComboBox.DisplayMemberPath = "NameToShow";
                 this.HistoriaWezwanComboBox.SelectedIndex = 0;
             }
-            catch
+            catch (Exception ex)
             {
+                // Shown once the window is up, since a message box needs an owner that has been shown.
+                this.Dispatcher.BeginInvoke(new Action(() => this.myMessageBox_Show("Nie udało się wczytać historii wezwań: " + ex.Message, "Historia wezwań")));
             }
         }
 
@@ -221,6 +228,7 @@ namespace Przywolywacz
         protected override void OnClosed(System.EventArgs e)
         {
             base.OnClosed(e);
+            Timer_MyMessageBox.Stop();
             // The flag is set only after the base close handling has finished.
             IsClosed = true;
         }
