@@ -103,6 +103,7 @@ namespace Przywolywacz
         /// <param name="e">An <see cref="T:System.EventArgs"/> that contains the event data.</param>
         protected override void OnClosed(EventArgs e)
         {
+            Timer_MyMessageBox.Stop();
             this.IsClosed = true;
             base.OnClosed(e);
         }
