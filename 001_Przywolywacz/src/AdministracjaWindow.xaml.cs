@@ -222,22 +222,19 @@ namespace Przywolywacz
         }
         void ZapiszWczytanegoUzytkownika(byte[] id)
         {
-            lock (uzytkownicyReaderWriter) // ta sama blokada co w wątku nasłuchu
+            uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
+            lista.RemoveAll(x => x.NrUzytkownika == nrWczytywanego);
+            int index = Uzytkownik.FindIdInList(id, lista);
+            if (index != -1)
+                lista.RemoveAt(index);
+            lista.Add(new Uzytkownik()
             {
-                uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
-                lista.RemoveAll(x => x.NrUzytkownika == nrWczytywanego);
-                int index = Uzytkownik.FindIdInList(id, lista);
-                if (index != -1)
-                    lista.RemoveAt(index);
-                lista.Add(new Uzytkownik()
-                {
-                    NrUzytkownika = nrWczytywanego,
-                    NazwaUzytkownika = nazwaWczytywanego,
-                    ID = id,
-                    lastPacketTime = DateTime.Now
-                });
-                uzytkownicyReaderWriter.Write(usersFile, lista);
-            }
+                NrUzytkownika = nrWczytywanego,
+                NazwaUzytkownika = nazwaWczytywanego,
+                ID = id,
+                lastPacketTime = DateTime.Now
+            });
+            uzytkownicyReaderWriter.Write(usersFile, lista);
         }
         #endregion
 
@@ -256,12 +253,9 @@ namespace Przywolywacz
             Uzytkownik wybrany = grid.SelectedItem as Uzytkownik;
             if (wybrany == null)
                 return;
-            lock (uzytkownicyReaderWriter) // ta sama blokada co w wątku nasłuchu
-            {
-                uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
-                lista.RemoveAll(x => x.NrUzytkownika == wybrany.NrUzytkownika);
-                uzytkownicyReaderWriter.Write(usersFile, lista);
-            }
+            uzytkownicyReaderWriter.Read(usersFile, out List<Uzytkownik> lista);
+            lista.RemoveAll(x => x.NrUzytkownika == wybrany.NrUzytkownika);
+            uzytkownicyReaderWriter.Write(usersFile, lista);
             DataGrids_Refresh();
         }
         #endregion

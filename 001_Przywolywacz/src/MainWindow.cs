@@ -287,7 +287,7 @@ void KontrolujCzyDzialajaPiloty()
         }
     }
 
-    //odczyt, zmiana i zapis listy użytkowników pod jedną blokadą z wątkiem nasłuchu i oknem administracji
+    //odczyt, zmiana i zapis listy użytkowników pod tą samą blokadą co w wątku nasłuchu
     lock (listaUzytkownikowReaderWriter)
     {
         listaUzytkownikowReaderWriter.Read(usersFile, out listaUzytkownikow);
