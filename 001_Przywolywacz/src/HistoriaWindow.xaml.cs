@@ -49,9 +49,9 @@ namespace Przywolywacz
         public HistoriaWindow(JsonReaderWriter<List<Wezwanie>> readerWriter)
         {
             InitializeComponent();
-            this.logsFolderName = System.IO.Path.Combine(MainWindow.filesFolder, "logs");
-            this.usersFile = System.IO.Path.Combine(MainWindow.filesFolder, "uzytkownicy.cfg");
-            this.appConfigFile = System.IO.Path.Combine(MainWindow.filesFolder, "config.cfg");
+            this.logsFolderName = System.IO.Path.Combine(MainWindow.filesFolder, MainWindow.logsFolderNameConst);
+            this.usersFile = System.IO.Path.Combine(MainWindow.filesFolder, MainWindow.usersFileConst);
+            this.appConfigFile = System.IO.Path.Combine(MainWindow.filesFolder, MainWindow.appConfigFileConst);
             this.listaWezwan = new List<Wezwanie>();
             this.listaWszystkichWezwan = new List<Wezwanie>();
             this.wezwaniaReaderWriter = readerWriter;

@@ -48,9 +48,9 @@ namespace Przywolywacz
         public StanSystemuWindow(JsonReaderWriter<List<Uzytkownik>> readerWriter)
         {
             InitializeComponent();
-            logsFolderName = Path.Combine(MainWindow.filesFolder, "logs");
-            usersFile = Path.Combine(MainWindow.filesFolder, "uzytkownicy.cfg");
-            appConfigFile = Path.Combine(MainWindow.filesFolder, "config.cfg");
+            logsFolderName = Path.Combine(MainWindow.filesFolder, MainWindow.logsFolderNameConst);
+            usersFile = Path.Combine(MainWindow.filesFolder, MainWindow.usersFileConst);
+            appConfigFile = Path.Combine(MainWindow.filesFolder, MainWindow.appConfigFileConst);
             uzytkownicyReaderWriter = readerWriter;
             uzytkownicyReaderWriter.Read(usersFile, out listaUzytkownikow);
             UzytkownicyDataGrid_Refresh();

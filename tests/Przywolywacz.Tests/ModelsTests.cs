@@ -28,7 +28,7 @@ namespace Przywolywacz.Tests
         {
             // as MainWindow's constructor: read this month's log, add the start entry, write it before "logs" exists
             JsonReaderWriter<List<Wezwanie>> rw = new JsonReaderWriter<List<Wezwanie>>();
-            string plik = LogFile.GetFileNameFromDateTime(DateTime.Now, Path.Combine(folder, "logs"));
+            string plik = LogFile.GetFileNameFromDateTime(DateTime.Now, Path.Combine(folder, MainWindow.logsFolderNameConst));
             rw.Read(plik, out List<Wezwanie> lista);
             Assert.Empty(lista);
 
@@ -60,7 +60,7 @@ namespace Przywolywacz.Tests
         public void UnreadableFileReadsAsNewValue()
         {
             Directory.CreateDirectory(folder);
-            string plik = Path.Combine(folder, "config.cfg");
+            string plik = Path.Combine(folder, MainWindow.appConfigFileConst);
             File.WriteAllText(plik, "{ niepełny");
             KonfiguracjaAplikacji.ReadSettingsFromFile(plik, out KonfiguracjaAplikacji k, new JsonReaderWriter<KonfiguracjaAplikacji>());
             Assert.NotNull(k);
@@ -117,7 +117,7 @@ namespace Przywolywacz.Tests
         {
             // the listener reads uzytkownicy.cfg again for every packet, so the repeat is caught only if the counter is stored
             JsonReaderWriter<List<Uzytkownik>> rw = new JsonReaderWriter<List<Uzytkownik>>();
-            string plik = Path.Combine(folder, "uzytkownicy.cfg");
+            string plik = Path.Combine(folder, MainWindow.usersFileConst);
             Uzytkownik pilot = new Uzytkownik { NrUzytkownika = 4, NazwaUzytkownika = "Pokój 4", ID = new byte[] { 1, 2, 3, 4 } };
             Assert.True(pilot.SprawdzLicznik(0));
             rw.Write(plik, new List<Uzytkownik> { pilot });
