@@ -799,7 +799,7 @@ public void SluchajPuszki()
                         }
 
                         lokalneId[3] = (byte)(lokalneId[3] & 0xFC);
-                        lokalneId[3] = (byte)(lokalneId[3] | (byte)konfigApki.CzestotliwoscSystemu);
+                        lokalneId[3] = (byte)(lokalneId[3] | konfigApki.CzestotliwoscSystemu);
 
                         pakiet2[0] = 6;
                         pakiet2[6] = lokalneId[0];
@@ -971,7 +971,7 @@ public void SluchajPuszki()
                                 while (Uzytkownik.FindIdInList(id, listaUzytkownikow) != -1);
 
                                 id[3] = (byte)(id[3] & 0xFC);
-                                id[3] = (byte)(id[3] | (byte)konfigApki.CzestotliwoscSystemu);
+                                id[3] = (byte)(id[3] | konfigApki.CzestotliwoscSystemu);
 
                                 byte[] wiadomosc2 = new byte[12];
                                 wiadomosc2[0] = 2; //nowe id
@@ -1143,199 +1143,199 @@ private byte[] ConvertToKlawiatura(string text, int n)
         {
             case "ą":
             case "Ą":
-                result[i] = (byte)0x11;
+                result[i] = 0x11;
                 break;
             case "a":
             case "A":
-                result[i] = (byte)0x01;
+                result[i] = 0x01;
                 break;
             case "b":
             case "B":
-                result[i] = (byte)0x21;
+                result[i] = 0x21;
                 break;
             case "c":
             case "C":
-                result[i] = (byte)0x31;
+                result[i] = 0x31;
                 break;
             case "ć":
             case "Ć":
-                result[i] = (byte)0x41;
+                result[i] = 0x41;
                 break;
             case "d":
             case "D":
-                result[i] = (byte)0x51;
+                result[i] = 0x51;
                 break;
             case "e":
             case "E":
-                result[i] = (byte)0x61;
+                result[i] = 0x61;
                 break;
             case "ę":
             case "Ę":
-                result[i] = (byte)0x71;
+                result[i] = 0x71;
                 break;
             case "f":
             case "F":
-                result[i] = (byte)0x81;
+                result[i] = 0x81;
                 break;
             case "g":
             case "G":
-                result[i] = (byte)0x91;
+                result[i] = 0x91;
                 break;
             case "h":
             case "H":
-                result[i] = (byte)0xA1;
+                result[i] = 0xA1;
                 break;
             case "i":
             case "I":
-                result[i] = (byte)0x02;
+                result[i] = 0x02;
                 break;
             case "j":
             case "J":
-                result[i] = (byte)0x12;
+                result[i] = 0x12;
                 break;
             case "k":
             case "K":
-                result[i] = (byte)0x22;
+                result[i] = 0x22;
                 break;
             case "l":
             case "L":
-                result[i] = (byte)0x32;
+                result[i] = 0x32;
                 break;
             case "ł":
             case "Ł":
-                result[i] = (byte)0x42;
+                result[i] = 0x42;
                 break;
             case "m":
             case "M":
-                result[i] = (byte)0x52;
+                result[i] = 0x52;
                 break;
             case "n":
             case "N":
-                result[i] = (byte)0x62;
+                result[i] = 0x62;
                 break;
             case "ń":
             case "Ń":
-                result[i] = (byte)0x72;
+                result[i] = 0x72;
                 break;
             case "o":
             case "O":
-                result[i] = (byte)0x82;
+                result[i] = 0x82;
                 break;
             case "ó":
             case "Ó":
-                result[i] = (byte)0x92;
+                result[i] = 0x92;
                 break;
             case "p":
             case "P":
-                result[i] = (byte)0xA2;
+                result[i] = 0xA2;
                 break;
             case "q":
             case "Q":
-                result[i] = (byte)0x03;
+                result[i] = 0x03;
                 break;
             case "r":
             case "R":
-                result[i] = (byte)0x13;
+                result[i] = 0x13;
                 break;
             case "s":
             case "S":
-                result[i] = (byte)0x23;
+                result[i] = 0x23;
                 break;
             case "ś":
             case "Ś":
-                result[i] = (byte)0x33;
+                result[i] = 0x33;
                 break;
             case "t":
             case "T":
-                result[i] = (byte)0x43;
+                result[i] = 0x43;
                 break;
             case "u":
             case "U":
-                result[i] = (byte)0x53;
+                result[i] = 0x53;
                 break;
             case "w":
             case "W":
-                result[i] = (byte)0x63;
+                result[i] = 0x63;
                 break;
             case "v":
             case "V":
-                result[i] = (byte)0x73;
+                result[i] = 0x73;
                 break;
             case "x":
             case "X":
-                result[i] = (byte)0x83;
+                result[i] = 0x83;
                 break;
             case "y":
             case "Y":
-                result[i] = (byte)0x93;
+                result[i] = 0x93;
                 break;
             case "z":
             case "Z":
-                result[i] = (byte)0xA3;
+                result[i] = 0xA3;
                 break;
             case "ż":
             case "Ż":
-                result[i] = (byte)0x04;
+                result[i] = 0x04;
                 break;
             case "ź":
             case "Ź":
-                result[i] = (byte)0x14;
+                result[i] = 0x14;
                 break;
 
             case "0":
-                result[i] = (byte)0x10;
+                result[i] = 0x10;
                 break;
             case "5":
-                result[i] = (byte)0x60;
+                result[i] = 0x60;
                 break;
             case "1":
-                result[i] = (byte)0x20;
+                result[i] = 0x20;
                 break;
             case "6":
-                result[i] = (byte)0x70;
+                result[i] = 0x70;
                 break;
             case "2":
-                result[i] = (byte)0x30;
+                result[i] = 0x30;
                 break;
             case "7":
-                result[i] = (byte)0x80;
+                result[i] = 0x80;
                 break;
             case "3":
-                result[i] = (byte)0x40;
+                result[i] = 0x40;
                 break;
             case "8":
-                result[i] = (byte)0x90;
+                result[i] = 0x90;
                 break;
             case "4":
-                result[i] = (byte)0x50;
+                result[i] = 0x50;
                 break;
             case "9":
-                result[i] = (byte)0xA0;
+                result[i] = 0xA0;
                 break;
 
             case "|":
-                result[i] = (byte)0x84;
+                result[i] = 0x84;
                 break;
             case ">":
-                result[i] = (byte)0x94;
+                result[i] = 0x94;
                 break;
             case "<":
-                result[i] = (byte)0x74;
+                result[i] = 0x74;
                 break;
             case ":":
-                result[i] = (byte)0x54;
+                result[i] = 0x54;
                 break;
             case ".":
-                result[i] = (byte)0x24;
+                result[i] = 0x24;
                 break;
             case "-":
-                result[i] = (byte)0x44;
+                result[i] = 0x44;
                 break;
             case "+":
-                result[i] = (byte)0x34;
+                result[i] = 0x34;
                 break;
             case "!":
-                result[i] = (byte)0x64;
+                result[i] = 0x64;
                 break;
 
             default:
