@@ -109,13 +109,11 @@ namespace Przywolywacz
             if ((this.listaWezwan == null) || (this.listaWszystkichWezwan == null))
                 return;
 
-            int iter;
-
             listaWezwan.Clear();
 
             // The copy is taken in reverse, so the last stored call comes first even before the
             // sort.
-            for (iter = this.listaWszystkichWezwan.Count - 1; iter >= 0; iter--)
+            for (int iter = this.listaWszystkichWezwan.Count - 1; iter >= 0; iter--)
                 this.listaWezwan.Add(this.listaWszystkichWezwan.ElementAt(iter));
 
             this.WezwaniaDataGrid.SelectedIndex = -1;
@@ -240,8 +238,7 @@ namespace Przywolywacz
 
         private void MinimalizeButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var window = Window.GetWindow(this);
-            window.WindowState = WindowState.Minimized;
+            Window.GetWindow(this).WindowState = WindowState.Minimized;
         }
 
         private void ZapiszPelnaHistorie_Button_Click(object sender, RoutedEventArgs e)
@@ -252,10 +249,9 @@ namespace Przywolywacz
 
             if (sf.ShowDialog() == true)
             {
-                string fileName = sf.FileName;
                 // The full export takes the combo box's list of log files together with the
                 // reader, so every month is read again rather than only the shown list.
-                PdfWritter.WriteHistorieWezwanToFile(fileName, this.HistoriaWezwanComboBox.ItemsSource as List<LogFile>, this.wezwaniaReaderWriter);
+                PdfWritter.WriteHistorieWezwanToFile(sf.FileName, this.HistoriaWezwanComboBox.ItemsSource as List<LogFile>, this.wezwaniaReaderWriter);
             }
         }
 
@@ -267,10 +263,9 @@ namespace Przywolywacz
 
             if (sf.ShowDialog() == true)
             {
-                string fileName = sf.FileName;
                 // Exports exactly what the grid is bound to, which is the current filtered list
                 // sorted newest first.
-                PdfWritter.WriteListeWezwanToFile(fileName, this.WezwaniaDataGrid.ItemsSource as List<Wezwanie>);
+                PdfWritter.WriteListeWezwanToFile(sf.FileName, this.WezwaniaDataGrid.ItemsSource as List<Wezwanie>);
             }
         }
 
@@ -297,7 +292,7 @@ namespace Przywolywacz
                     DateTime fileMonth = new DateTime(file.dateTime.Year, file.dateTime.Month, 1);
                     if (fileMonth >= fromMonth && fileMonth <= toMonth)
                     {
-                        List<Wezwanie> temp = new List<Wezwanie>();
+                        List<Wezwanie> temp;
                         this.wezwaniaReaderWriter.Read(file.FilePath, out temp);
 
                         if (toMonth == fromMonth)

@@ -276,7 +276,7 @@ void IRQ_Timer_PasswordWindow(Object sender, EventArgs e)
 }
 void KontrolujCzyDzialajaPiloty()
 {
-    KonfiguracjaAplikacji konfigApki = new KonfiguracjaAplikacji();
+    KonfiguracjaAplikacji konfigApki;
     konfiguracjaReaderWriter.Read(appConfigFile, out konfigApki);
 
     if ((konfigApki.CzasWlaczeniaProgramu - konfigApki.CzasWylaczeniaProgramu) > TimeSpan.FromHours(12))
