@@ -86,10 +86,10 @@ namespace Przywolywacz
             //write log file
             List<Wezwanie> historiaWezwanWlaczenia;
             listaWezwanReaderWriter.Read(LogFile.GetFileNameFromDateTime(DateTime.Now, logsFolderName), out historiaWezwanWlaczenia);
-            Wezwanie wezwanieTest = new Wezwanie(DateTime.Now.AddMilliseconds(-1), 0, "Monitor wezwań został włączony", "Monitor Wezwań");
-            wezwanieTest.WezwanieZostaloZaakceptowane = true;
-            wezwanieTest.OpisWezwaniaZostalWpisany = true;
-            historiaWezwanWlaczenia.Add(wezwanieTest);
+            Wezwanie wezwanieMonitora = new Wezwanie(DateTime.Now.AddMilliseconds(-1), 0, "Monitor wezwań został włączony", "Monitor Wezwań");
+            wezwanieMonitora.WezwanieZostaloZaakceptowane = true;
+            wezwanieMonitora.OpisWezwaniaZostalWpisany = true;
+            historiaWezwanWlaczenia.Add(wezwanieMonitora);
             listaWezwanReaderWriter.Write(LogFile.GetFileNameFromDateTime(DateTime.Now, logsFolderName), historiaWezwanWlaczenia);
 
             //read current log file
@@ -584,10 +584,10 @@ protected override void OnClosed(EventArgs e)
     //write log file
     List<Wezwanie> historiaWezwanWlaczenia;
     listaWezwanReaderWriter.Read(LogFile.GetFileNameFromDateTime(DateTime.Now, logsFolderName), out historiaWezwanWlaczenia);
-    Wezwanie wezwanieTest = new Wezwanie(DateTime.Now.AddMilliseconds(-1), 0, "Monitor wezwań został wyłączony", "Monitor Wezwań");
-    wezwanieTest.WezwanieZostaloZaakceptowane = true;
-    wezwanieTest.OpisWezwaniaZostalWpisany = true;
-    historiaWezwanWlaczenia.Add(wezwanieTest);
+    Wezwanie wezwanieMonitora = new Wezwanie(DateTime.Now.AddMilliseconds(-1), 0, "Monitor wezwań został wyłączony", "Monitor Wezwań");
+    wezwanieMonitora.WezwanieZostaloZaakceptowane = true;
+    wezwanieMonitora.OpisWezwaniaZostalWpisany = true;
+    historiaWezwanWlaczenia.Add(wezwanieMonitora);
     listaWezwanReaderWriter.Write(LogFile.GetFileNameFromDateTime(DateTime.Now, logsFolderName), historiaWezwanWlaczenia);
 
     //write config file
