@@ -8,7 +8,7 @@ namespace Przywolywacz.Properties
     public static class Resources
     {
         /// <summary>
-        /// Dźwięk wezwania (src/Resources/beep.wav)
+        /// Dźwięk wezwania (Resources/beep.wav)
         /// </summary>
         public static Stream beep
         {
